@@ -9,7 +9,7 @@ using Xunit;
 namespace Chercheur_de_pommes
 {
 	//Tests de BdManager, appelé comme le fait un programme
-	public class BdManagerTests
+	public class BdManagerTests : IDisposable
 	{
 		//Ouvre base1 et recrée la table essai avec trois lignes
 		static BdManager Essai(string type)
@@ -46,25 +46,28 @@ namespace Chercheur_de_pommes
 			return type == "odbc" ? typeof(OdbcException) : typeof(SqlException);
 		}//Erreur
 
-		//Vrai si une MessageBox s'est ouverte pendant l'action ; elle est fermée
-		static bool Boite(Action action)
-		{
-			bool vue = false;
-			using (Timer t = new Timer()) {
-				t.Interval = 100;
-				t.Tick += delegate {
-					if (Application.OpenForms.Count > 0) {
-						vue = true;
-						Application.OpenForms[0].Close();
-					}
-				};
-				t.Start();
-				action();
-			}
-			return vue;
-		}//Boite
+		//Ferme chaque MessageBox et les compte ; ses ticks passent dans la boucle de la boîte
+		Timer garde = new Timer();
+		int boites;
 
-		[Theory, InlineData("odbc")]
+		public BdManagerTests()
+		{
+			garde.Interval = 100;
+			garde.Tick += delegate {
+				if (Application.OpenForms.Count > 0) {
+					boites++;
+					Application.OpenForms[0].Close();
+				}
+			};
+			garde.Start();
+		}//BdManagerTests
+
+		public void Dispose()
+		{
+			garde.Dispose();
+		}//Dispose
+
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void OuvrirFermer(string type)
 		{
 			BdManager bd = new BdManager("base1", type);
@@ -79,7 +82,7 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//OuvrirFermer
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void AutreBase(string type)
 		{
 			BdManager b2 = new BdManager("base2", type);
@@ -101,9 +104,14 @@ namespace Chercheur_de_pommes
 			Assert.Equal("base2", bd.GetString(0));
 			bd.CloseReader();
 			bd.fermer();
+			//Rouverte, la connexion revient à sa base
+			bd.ouvrir();
+			bd.initCommand("SELECT nom FROM essai_base2");
+			Assert.IsType(Erreur(type), Record.Exception(() => bd.ExecuteNonQuery(false)));
+			bd.fermer();
 		}//AutreBase
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void LireAvecParametres(string type)
 		{
 			BdManager bd = Essai(type);
@@ -129,7 +137,7 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//LireAvecParametres
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void Modifier(string type)
 		{
 			BdManager bd = Essai(type);
@@ -143,7 +151,7 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//Modifier
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void Transactions(string type)
 		{
 			BdManager bd = Essai(type);
@@ -164,7 +172,7 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//Transactions
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void ChargerDataSet(string type)
 		{
 			BdManager bd = Essai(type);
@@ -175,7 +183,7 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//ChargerDataSet
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void Compteurs(string type)
 		{
 			BdManager bd = Essai(type);
@@ -214,7 +222,7 @@ namespace Chercheur_de_pommes
 			Assert.Equal(val, bd.FormatVal("n"));
 		}//Formater
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void RequeteFormatee(string type)
 		{
 			BdManager bd = Essai(type);
@@ -231,23 +239,23 @@ namespace Chercheur_de_pommes
 			bd.fermer();
 		}//RequeteFormatee
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void BaseAbsente(string type)
 		{
 			BdManager bd = new BdManager("absente", type);
-			Exception ex = null;
-			Assert.True(Boite(() => ex = Record.Exception(() => bd.ouvrir())));
+			Exception ex = Record.Exception(() => bd.ouvrir());
+			Assert.Equal(1, boites);
 			Assert.IsType(Erreur(type), ex);
 			Assert.Equal(ex.Message, bd.status);
 		}//BaseAbsente
 
-		[Theory, InlineData("odbc")]
+		[Theory, InlineData("odbc"), InlineData("sql")]
 		public void ErreurSansMessage(string type)
 		{
 			BdManager bd = Essai(type);
 			bd.initCommand("INSERT INTO essai_absente VALUES (1)");
-			Exception ex = null;
-			Assert.False(Boite(() => ex = Record.Exception(() => bd.ExecuteNonQuery(false))));
+			Exception ex = Record.Exception(() => bd.ExecuteNonQuery(false));
+			Assert.Equal(0, boites);
 			Assert.IsType(Erreur(type), ex);
 			Assert.Equal(ex.Message, bd.status);
 			bd.fermer();
