@@ -1,5 +1,6 @@
 # Installe et démarre ce que BdManager utilise ici : PostgreSQL et son pilote ODBC (odbc),
-# le stand-in SQL Server de stubs/SqlServer (sql), Mono, Xvfb. A lancer avec « . ./services.sh » (exporte DISPLAY) ; peut être relancé.
+# le stand-in SQL Server de stubs/SqlServer (sql), Mono, Xvfb. A lancer avec « . ./services.sh »
+# (exporte DISPLAY) ; peut être relancé.
 
 #Paquets Debian manquants
 manquants=$(for p in mono-devel libmono-system-windows-forms4.0-cil unixodbc odbc-postgresql postgresql xvfb; do
