@@ -38,8 +38,7 @@ namespace Chercheur_de_pommes
 		int taillePaquet = 4096;
 		string baseLogin, baseCourante;
 		SqliteConnection sqlite;
-		byte[] transaction = new byte[8]; //Descripteur de la transaction en cours
-		long transactions;
+		long transactions; //Numéro, donc descripteur, de la dernière transaction
 		MemoryStream tampon = new MemoryStream(); //Réponse en cours
 		BinaryWriter w;
 
@@ -218,11 +217,9 @@ namespace Chercheur_de_pommes
 				Done(0x02, 0);
 				return;
 			}
-			if (demande == 5) {
-				transaction = BitConverter.GetBytes(++transactions);
-				Env(8, transaction, new byte[0], 1);
-			}
-			else Env((byte)(demande == 7 ? 9 : 10), new byte[0], transaction, 1);
+			if (demande == 5)
+				Env(8, BitConverter.GetBytes(++transactions), new byte[0], 1);
+			else Env((byte)(demande == 7 ? 9 : 10), new byte[0], BitConverter.GetBytes(transactions), 1);
 			Done(0, 0);
 		}//Transaction
 
