@@ -226,6 +226,12 @@ namespace Chercheur_de_pommes
 		//Exécute sur SQLite et répond les lignes, le nombre de lignes ou l'erreur
 		void Executer(SqliteCommand commande)
 		{
+			//Un littéral 'aaaammjj[ hh:mm[:ss]]' est une date, comme SQL Server le lit : SQLite la garde en 'aaaa-mm-jj hh:mm:ss'
+			commande.CommandText = Regex.Replace(commande.CommandText, @"'(\d{8}(?: \d\d:\d\d(?::\d\d)?)?)'", m => {
+				DateTime d;
+				return DateTime.TryParseExact(m.Groups[1].Value, new[] { "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out d)
+					? "'" + d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'" : m.Value;
+			});
 			string verbe = Regex.Match(commande.CommandText, @"^\s*(\w*)").Groups[1].Value.ToUpperInvariant();
 			long debut = tampon.Length;
 			try {
