@@ -1017,8 +1017,9 @@ namespace Chercheur_de_pommes
 			if (_typebdd.Equals("odbc")) {
 				try {
 					// ODBC receives a quoted ISO-style literal such as '2010-03-05'. SQL Server
-					// and Access receive #03-05-2010#, with the month first. In these custom
-					// formats, '-' is a literal character.
+					// receives '20100305', which it reads the same in every language. Access
+					// receives #03-05-2010#, with the month first. In these custom formats, '-' is
+					// a literal character.
 					return "'"+D.ToString("yyyy-MM-dd")+"'";
 				}
 				catch(Exception ex) {
@@ -1029,7 +1030,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("sql")) {
 				try {
-					return "#"+D.ToString("MM-dd-yyyy")+"#";
+					return "'"+D.ToString("yyyyMMdd")+"'";
 				}
 				catch(Exception ex) {
 					 _status = ex.Message;
@@ -1071,7 +1072,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("sql")) {
 				try {
-					return "#"+D.ToString("MM-dd-yyyy HH:mm")+"#";
+					return "'"+D.ToString("yyyyMMdd HH:mm")+"'";
 				}
 				catch(Exception ex) {
 					 _status = ex.Message;
@@ -1112,7 +1113,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("sql")) {
 				try {
-					return "#"+D.ToString("MM-dd-yyyy HH:mm")+"#";
+					return "'"+D.ToString("yyyyMMdd HH:mm")+"'";
 				}
 				catch(Exception ex) {
 					 _status = ex.Message;
@@ -1157,12 +1158,12 @@ namespace Chercheur_de_pommes
 		public string FormatVal(string nomColonne)
 		{
 			// Produces an integer-valued expression for sorting or comparing a text column. Val()
-			// is the Access function.
+			// is the Access function; SQL Server casts.
 			if (_typebdd.Equals("odbc")) {
 				return "("+nomColonne+"::text::integer)";
 			}
 			else if (_typebdd.Equals("sql")) {
-				return "Val(["+nomColonne+"])";
+				return "CAST(["+nomColonne+"] AS int)";
 			}
 			else if (_typebdd.Equals("oledb")) {
 				return "Val(["+nomColonne+"])";

@@ -206,7 +206,7 @@ namespace Chercheur_de_pommes
 
 		[Theory]
 		[InlineData("odbc", "'2010-03-05'", "'2010-03-05 14:30'", "'1899-12-30'", "'1899-12-30 00:00'", "'2000-01-01 00:00'", "MAX(n::text::integer)", "(n::text::integer)")]
-		[InlineData("sql", "#03-05-2010#", "#03-05-2010 14:30#", "#12-30-1899#", "#12-30-1899 00:00#", "#01-01-2000 00:00#", "MAX(1*[n])", "Val([n])")]
+		[InlineData("sql", "'20100305'", "'20100305 14:30'", "'18991230'", "'18991230 00:00'", "'20000101 00:00'", "MAX(1*[n])", "CAST([n] AS int)")]
 		[InlineData("oledb", "#03-05-2010#", "#03-05-2010 14:30#", "#12-30-1899#", "#12-30-1899 00:00#", "#01-01-2000 00:00#", "MAX(1*[n])", "Val([n])")]
 		public void Formater(string type, string date, string dateHeure, string sansDate, string sansDateHeure, string sansHeure, string max, string val)
 		{
@@ -231,11 +231,9 @@ namespace Chercheur_de_pommes
 			Executer(bd, "INSERT INTO essai_max VALUES ('9'), ('10')");
 			bd.initCommand("SELECT " + bd.FormatMax("n") + " FROM essai_max");
 			Assert.Equal(10, bd.ExecuteScalar());
-			if (type == "odbc") {
-				bd.initCommand("SELECT COUNT(*) FROM essai WHERE quand >= " + bd.FormatDateTime(new DateTime(2011, 4, 6, 8, 15, 0))
-					+ " AND quand < " + bd.FormatDate(new DateTime(2012, 5, 7)) + " AND " + bd.FormatVal("id") + " = 2");
-				Assert.Equal(1, bd.ExecuteScalar());
-			}
+			bd.initCommand("SELECT COUNT(*) FROM essai WHERE quand >= " + bd.FormatDateTime(new DateTime(2011, 4, 6, 8, 15, 0))
+				+ " AND quand < " + bd.FormatDate(new DateTime(2012, 5, 7)) + " AND " + bd.FormatVal("id") + " = 2");
+			Assert.Equal(1, bd.ExecuteScalar());
 			bd.fermer();
 		}//RequeteFormatee
 
