@@ -1212,7 +1212,7 @@ namespace Chercheur_de_pommes
 		{
 			if (_typebdd.Equals("odbc")) {
 				try {
-					odbcReader.Close();
+					odbcReader?.Close();
 				}
 				catch(System.Data.Odbc.OdbcException ex) {
 					_status = ex.Message;
@@ -1222,7 +1222,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("sql")) {
 				try {
-					sqlReader.Close();
+					sqlReader?.Close();
 				}
 				catch(System.Data.SqlClient.SqlException ex) {
 					 _status = ex.Message;
@@ -1232,7 +1232,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("oledb")) {
 				try {
-					oledbReader.Close();
+					oledbReader?.Close();
 				}
 				catch(System.Data.OleDb.OleDbException ex) {
 					 _status = ex.Message;
@@ -1291,7 +1291,7 @@ namespace Chercheur_de_pommes
 				}
 			}
 			// Runs even after a caught error. If ExecuteReader failed, this closes whichever
-			// reader the field still holds.
+			// reader the field still holds, if any.
 			CloseReader();
 
 			return valeurCompteur;
