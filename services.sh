@@ -10,8 +10,10 @@ if [ -n "$manquants" ]; then
 fi
 
 #PostgreSQL : le rôle pommes et les bases base1, base2
+#Un arrêt brutal laisse le verrou de socket ; le PID qu'il nomme peut encore exister (zombie, PID repris)
+pg_isready -q -h localhost || rm -f /var/run/postgresql/.s.PGSQL.5432.lock
 service postgresql start
-until pg_isready -q -h localhost; do sleep 1; done
+for i in $(seq 60); do pg_isready -q -h localhost && break; sleep 1; done
 (cd / && su postgres -c "psql -q") <<'SQL'
 SELECT 'CREATE ROLE pommes LOGIN PASSWORD ''pommes''' WHERE NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname='pommes')\gexec
 SELECT 'CREATE DATABASE '||b||' OWNER pommes' FROM unnest(ARRAY['base1','base2']) b WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname=b)\gexec
@@ -24,6 +26,6 @@ dotnet build -nologo -v q stubs/SqlServer >/dev/null &&
 	{ mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe 1433 /tmp/sqlserver >/dev/null 2>&1 & }
 for i in $(seq 50); do (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.2; done
 
-#Ecran virtuel pour les MessageBox
-pgrep -x Xvfb >/dev/null || { Xvfb :99 >/dev/null 2>&1 & sleep 1; }
+#Ecran virtuel pour les MessageBox (même cas de verrou laissé)
+pgrep -x -r R,S,D Xvfb >/dev/null || { rm -f /tmp/.X99-lock; Xvfb :99 >/dev/null 2>&1 & sleep 1; }
 export DISPLAY=:99
