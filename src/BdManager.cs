@@ -1306,12 +1306,9 @@ namespace Chercheur_de_pommes
 		/// </summary>
 		public void IncrCompteur(string compteur, int valeurCompteur) 
 		{
-			int valeurCompteur1;
-
 			if (_typebdd.Equals("sql")) {
 				try {
-					valeurCompteur1 = valeurCompteur+1;
-					commandText("UPDATE compteurs SET "+compteur+"='"+valeurCompteur1+"'");
+					commandText("UPDATE compteurs SET "+compteur+"='"+(valeurCompteur+1)+"'");
 					ExecuteNonQuery();
 				}
 				catch(System.Data.SqlClient.SqlException ex) {
@@ -1322,8 +1319,7 @@ namespace Chercheur_de_pommes
 			}
 			else if (_typebdd.Equals("oledb")) {
 				try {
-					valeurCompteur1 = valeurCompteur+1;
-					commandText("UPDATE compteurs SET "+compteur+"='"+valeurCompteur1+"'");
+					commandText("UPDATE compteurs SET "+compteur+"='"+(valeurCompteur+1)+"'");
 					ExecuteNonQuery();
 				}
 				catch(System.Data.OleDb.OleDbException ex) {
